@@ -38,7 +38,7 @@ namespace JsonAddToPDF
                                 {
                                     for (int m = 0; m < m_Page[k].DataInfo[j].LineInfo.Count; m++)
                                     {
-                                        cb.SetRGBColorStroke(m_Page[k].DataInfo[j].LineInfo[m].R, m_Page[k].DataInfo[j].LineInfo[m].G, m_Page[k].DataInfo[j].LineInfo[m].B); //设置线条颜色
+                                        cb.SetRgbColorStroke(m_Page[k].DataInfo[j].LineInfo[m].R, m_Page[k].DataInfo[j].LineInfo[m].G, m_Page[k].DataInfo[j].LineInfo[m].B); //设置线条颜色
                                         cb.SetLineWidth(m_Page[k].DataInfo[j].LineInfo[m].Linewidth); //设置线宽
                                         for (int n1 = 1; n1 < m_Page[k].DataInfo[j].LineInfo[m].PointNum; n1++)
                                         {
@@ -52,12 +52,12 @@ namespace JsonAddToPDF
                                         cb.Stroke(); //关闭
                                     }
                                     cb.BeginText();//开始写文本  
-                                    BaseFont bf = BaseFont.CreateFont(@"C:/Windows/Fonts/STZHONGS.TTF",
+                                    BaseFont bf = BaseFont.CreateFont(Environment.GetEnvironmentVariable("FONT_PATH") ?? @"C:/Windows/Fonts/STZHONGS.TTF",
                                     BaseFont.IDENTITY_H, false);//使用系统字体 字体路径需要自己修改成该电脑的 字体路径
                                 
                                     for (int h = 0; h < m_Page[k].DataInfo[j].TextInFo.Count; h++)
                                     {
-                                        cb.SetRGBColorStroke(m_Page[k].DataInfo[j].TextInFo[h].R, m_Page[k].DataInfo[j].TextInFo[h].G, m_Page[k].DataInfo[j].TextInFo[h].B); //设置线条颜色
+                                        cb.SetRgbColorStroke(m_Page[k].DataInfo[j].TextInFo[h].R, m_Page[k].DataInfo[j].TextInFo[h].G, m_Page[k].DataInfo[j].TextInFo[h].B); //设置线条颜色
                                         cb.SetFontAndSize(bf, m_Page[k].DataInfo[j].TextInFo[h].Size / 2);//设置字体类型和大小  
                                         float X = (float)m_Page[k].DataInfo[j].TextInFo[h].X * page.Width / 1024;
                                         float Y = page.Height - (float)m_Page[k].DataInfo[j].TextInFo[h].Y * page.Height / (1448);
