@@ -29,6 +29,9 @@ namespace JsonAddToPDF.Tests
         static string Line(int red, int green, int blue) =>
             $@"{{""type"":""line"",""width"":2,""red"":{red},""green"":{green},""blue"":{blue},""iseraser"":0,""points"":[{{""cx"":256,""cy"":362}},{{""cx"":512,""cy"":724}}]}}";
 
+        static string Text(int red, int green, int blue) =>
+            $@"{{""type"":""text"",""red"":{red},""green"":{green},""blue"":{blue},""startX"":100,""startY"":250,""width"":400,""height"":40,""size"":40,""isbold"":0,""text"":""请核对 check"",""time"":""2026-12-11 10:31""}}";
+
         static string Page(int page, params string[] datas) =>
             $@"{{""page"":{page},""processes"":[{{""username"":""张三"",""sendtime"":""2026-12-11 10:30"",""datas"":[{string.Join(",", datas)}]}}]}}";
 
@@ -64,6 +67,30 @@ namespace JsonAddToPDF.Tests
             string output = Run($"[{Page(0, Line(255, 51, 51))}]", "missing.pdf", out string stderr);
             Assert.Contains("missing.pdf", stderr);
             Assert.False(File.Exists(output));
+        }
+    
+        [Fact]
+        public void NoteIsWrittenWithUserNameAndTimeBeneath()
+        {
+            string output = Run($"[{Page(0, Text(200, 0, 0))}]", Input, out _);
+            var start = new ProcessStartInfo("pdftotext") { RedirectStandardOutput = true, StandardOutputEncoding = Encoding.UTF8 };
+            foreach (string arg in new[] { "-f", "1", "-l", "1", output, "-" })
+                start.ArgumentList.Add(arg);
+            using Process process = Process.Start(start);
+            string text = process.StandardOutput.ReadToEnd();
+            process.WaitForExit();
+            int note = text.IndexOf("请核对 check");
+            Assert.True(note >= 0, text);
+            Assert.True(text.IndexOf("张三 2026-12-11 10:31") > note, text);
+        }
+
+        [Fact]
+        public void LineAndNoteComeOutInTheirColours()
+        {
+            var reader = new PdfReader(Run($"[{Page(0, Line(255, 0, 51), Text(51, 255, 0))}]", Input, out _));
+            string content = Content(reader, 1);
+            Assert.Contains("1 0 0.2 RG", content);
+            Assert.Contains("0.2 1 0 rg", content);
         }
     }
 }

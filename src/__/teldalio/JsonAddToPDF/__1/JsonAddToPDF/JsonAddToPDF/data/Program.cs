@@ -57,7 +57,7 @@ namespace JsonAddToPDF
                                 
                                     for (int h = 0; h < m_Page[k].DataInfo[j].TextInFo.Count; h++)
                                     {
-                                        cb.SetRgbColorStroke(m_Page[k].DataInfo[j].TextInFo[h].R, m_Page[k].DataInfo[j].TextInFo[h].G, m_Page[k].DataInfo[j].TextInFo[h].B); //设置线条颜色
+                                        cb.SetRgbColorFill(m_Page[k].DataInfo[j].TextInFo[h].R, m_Page[k].DataInfo[j].TextInFo[h].G, m_Page[k].DataInfo[j].TextInFo[h].B); //设置线条颜色
                                         cb.SetFontAndSize(bf, m_Page[k].DataInfo[j].TextInFo[h].Size / 2);//设置字体类型和大小  
                                         float X = (float)m_Page[k].DataInfo[j].TextInFo[h].X * page.Width / 1024;
                                         float Y = page.Height - (float)m_Page[k].DataInfo[j].TextInFo[h].Y * page.Height / (1448);
@@ -121,8 +121,8 @@ namespace JsonAddToPDF
                             StructLineInfo LineInfo = new StructLineInfo();
                             LineInfo.Linewidth = float.Parse(data[k]["width"].ToString());
                             LineInfo.R = Byte.Parse(data[k]["red"].ToString());
-                            LineInfo.G = Byte.Parse(data[k]["blue"].ToString());
-                            LineInfo.B = Byte.Parse(data[k]["green"].ToString());
+                            LineInfo.G = Byte.Parse(data[k]["green"].ToString());
+                            LineInfo.B = Byte.Parse(data[k]["blue"].ToString());
                             LineInfo.iseraser  = Byte.Parse(data[k]["iseraser"].ToString());
                             String points = data[k]["points"].ToString();
                             JArray point = (JArray)JsonConvert.DeserializeObject(points);
@@ -141,8 +141,8 @@ namespace JsonAddToPDF
                         {
                            StructTextInfo TextInfo = new StructTextInfo();
                             TextInfo.R = Byte.Parse(data[k]["red"].ToString());
-                            TextInfo.G = Byte.Parse(data[k]["blue"].ToString());
-                            TextInfo.B = Byte.Parse(data[k]["green"].ToString());
+                            TextInfo.G = Byte.Parse(data[k]["green"].ToString());
+                            TextInfo.B = Byte.Parse(data[k]["blue"].ToString());
                             TextInfo.X = float.Parse(data[k]["startX"].ToString());
                             TextInfo.Y = float.Parse(data[k]["startY"].ToString());
                             TextInfo.nWidth = Int32.Parse(data[k]["width"].ToString());
