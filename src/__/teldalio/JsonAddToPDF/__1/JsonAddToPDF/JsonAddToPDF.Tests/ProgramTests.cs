@@ -68,7 +68,7 @@ namespace JsonAddToPDF.Tests
             Assert.Contains("missing.pdf", stderr);
             Assert.False(File.Exists(output));
         }
-    
+
         [Fact]
         public void NoteIsWrittenWithUserNameAndTimeBeneath()
         {
