@@ -42,11 +42,11 @@ namespace JsonAddToPDF
                                         cb.SetLineWidth(m_Page[k].DataInfo[j].LineInfo[m].Linewidth); //设置线宽
                                         for (int n1 = 1; n1 < m_Page[k].DataInfo[j].LineInfo[m].PointNum; n1++)
                                         {
-                                            float x = (float)m_Page[k].DataInfo[j].LineInfo[m].point[n1 - 1].x * page.Width / 1024;
-                                            float y = page.Height - (float)m_Page[k].DataInfo[j].LineInfo[m].point[n1 - 1].y * page.Height / (1448);
+                                            float x = m_Page[k].DataInfo[j].LineInfo[m].point[n1 - 1].x * page.Width / 1024;
+                                            float y = page.Height - m_Page[k].DataInfo[j].LineInfo[m].point[n1 - 1].y * page.Height / (1448);
                                             cb.MoveTo(x, y);
-                                            float x1 = (float)m_Page[k].DataInfo[j].LineInfo[m].point[n1].x *(float)page.Width / 1024;                                          
-                                            float y1 = (float)page.Height - m_Page[k].DataInfo[j].LineInfo[m].point[n1].y * (float)page.Height / (1448);
+                                            float x1 = m_Page[k].DataInfo[j].LineInfo[m].point[n1].x * page.Width / 1024;
+                                            float y1 = page.Height - m_Page[k].DataInfo[j].LineInfo[m].point[n1].y * page.Height / (1448);
                                             cb.LineTo(x1, y1);
                                         }
                                         cb.Stroke(); //关闭
@@ -59,8 +59,8 @@ namespace JsonAddToPDF
                                     {
                                         cb.SetRgbColorFill(m_Page[k].DataInfo[j].TextInFo[h].R, m_Page[k].DataInfo[j].TextInFo[h].G, m_Page[k].DataInfo[j].TextInFo[h].B); //设置线条颜色
                                         cb.SetFontAndSize(bf, m_Page[k].DataInfo[j].TextInFo[h].Size / 2);//设置字体类型和大小  
-                                        float X = (float)m_Page[k].DataInfo[j].TextInFo[h].X * page.Width / 1024;
-                                        float Y = page.Height - (float)m_Page[k].DataInfo[j].TextInFo[h].Y * page.Height / (1448);
+                                        float X = m_Page[k].DataInfo[j].TextInFo[h].X * page.Width / 1024;
+                                        float Y = page.Height - m_Page[k].DataInfo[j].TextInFo[h].Y * page.Height / (1448);
                                         string StrText = m_Page[k].DataInfo[j].TextInFo[h].StrText;
                                         cb.ShowTextAligned(0, StrText, X, Y, 0);  //导出文件的值
                                         StrText = m_Page[k].DataInfo[j].userName;
