@@ -98,20 +98,20 @@ namespace JsonAddToPDF
                 page.DataInfo = new List<StructDataInfo>();
                 page.PageIndex = Int32.Parse(array[i]["page"].ToString());
                 String process =   array[i]["processes"].ToString();
-                JArray arry1 = (JArray)JsonConvert.DeserializeObject(process);
-                if (arry1 == null)
+                JArray processes = (JArray)JsonConvert.DeserializeObject(process);
+                if (processes == null)
                 {
                     continue;
                 }
-                int num = arry1.Count;
+                int num = processes.Count;
                 for (int j = 0; j < num; j++)
                 {
                     StructDataInfo DataInfo = new StructDataInfo();
                     DataInfo.LineInfo = new List<StructLineInfo>();
                     DataInfo.TextInFo = new List<StructTextInfo>();
-                    DataInfo.userName = arry1[j]["username"].ToString();
-                    DataInfo.sendtime = arry1[j]["sendtime"].ToString();
-                    String datas = arry1[j]["datas"].ToString();
+                    DataInfo.userName = processes[j]["username"].ToString();
+                    DataInfo.sendtime = processes[j]["sendtime"].ToString();
+                    String datas = processes[j]["datas"].ToString();
                     JArray data = (JArray)JsonConvert.DeserializeObject(datas);
                     for (int k = 0; k < data.Count; k++)
                     {
